@@ -1,0 +1,77 @@
+using MT4ExpertAdvisor.Code;
+using MT4ExpertAdvisor.Code.Model;
+using System;
+using System.Diagnostics;
+using System.IO.Pipes;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace MT4ExpertAdvisor.Code
+{
+    public class CommunicationPipe : AbstractPipe
+    {
+        private string EXIT_MESSAGE = "EXIT";
+        private string SHOW_SETTINGS_MESSAGE = "SHOW_SETTINGS";
+
+        public CommunicationPipe(string name) : base(name)
+        {
+        }
+
+        protected override async Task HandleMessage(string message)
+        {
+            if (message == EXIT_MESSAGE)
+            {
+                WindowFactory.CloseResearchTerminal();
+                Process.GetCurrentProcess().Kill();
+                return;
+            }
+
+            if (message.StartsWith("ORDERRESULT:"))
+            {
+                var orderError = message.Substring("ORDERRESULT:".Length);
+                await Application.Current.Dispatcher.Invoke(async () =>
+                    await WebViewHandler._webView?.ExecuteScriptAsync($"window.orderResult = {orderError};"));
+                Logger.Log(message);
+                return;
+            }
+
+            if (message.StartsWith("IGNORE:"))
+            {
+                Logger.Log(message.Substring("IGNORE:".Length));
+                return;
+            }
+
+            if (message.StartsWith("MTSTATE:"))
+            {
+                Logger.Log(message);
+                return;
+            }
+
+            if (message.StartsWith("CANDLEDATA:"))
+            {
+                var symbol = message.Substring("CANDLEDATA:".Length);
+                symbol = symbol.Substring(0, symbol.IndexOf(":"));
+                App.mtCandles[symbol] = message.Substring("CANDLEDATA:".Length + (symbol.Length + 1));
+                await Application.Current.Dispatcher.Invoke(async () => await WebViewHandler._webView?.ExecuteScriptAsync($"window.candlesData['{symbol}'] = {App.mtCandles[symbol]};"));
+                return;
+            }
+
+            if (message == SHOW_SETTINGS_MESSAGE)
+            {
+                try
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    { SettingsWindow.CreateAndOpen(); });
+                }
+                catch (Exception e)
+                {
+                    System.Windows.MessageBox.Show(e.Message);
+                }
+
+                return;
+            }
+
+            await Send(message);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MT4ExpertAdvisor.Code.Model
+{
+    /// <summary>
+    /// Numbering starts at 1, so default(BuildParam) is not a named member.
+    /// </summary>
+    public enum BuildParam
+    {
+        ReseachTerminal = 1,
+        Full = 2
+    }
+}
