@@ -217,10 +217,10 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 		{
 			var jalrotraKey = registryKey.OpenSubKey(parentKeyLocation, true);
 			if (jalrotraKey == null)
-				MessageBox.Show("Failed to add sites to trusted");
+				WixBootstrapper.ShowMessage("Failed to add sites to trusted");
 			var subKey = jalrotraKey.CreateSubKey(key);
 			if (subKey == null)
-				MessageBox.Show("Failed to add sites to trusted");
+				WixBootstrapper.ShowMessage("Failed to add sites to trusted");
 			return subKey;
 		}
 
