@@ -14,7 +14,7 @@ namespace MT4ExpertAdvisor
         /// Falls back to the localized resource title when the registry name map has no entry for
         /// this key.
         /// </summary>
-        public string WindowTitle => Config.NameMap.ContainsKey("Jalrotra AssetsOverview") ? Config.NameMap["Jalrotra AssetsOverview"] : MT4ExpertAdvisor.Resources._Resource.AssetsOverview;
+        public string WindowTitle => Config.NameMap.ContainsKey("Jalrotra Assets Overview") ? Config.NameMap["Jalrotra Assets Overview"] : MT4ExpertAdvisor.Resources._Resource.AssetsOverview;
 		public AssetsOverviewWindow() : base()
         {
             InitializeComponent();

@@ -22,7 +22,7 @@ namespace MT4ExpertAdvisor
             // error.
             if (Guid.TryParse(textBoxLogin.Text, out id))
             {
-                if (Broker.CheckAccess(textBoxLogin.Text) == AccessStatus.Successful)
+                if (Broker.CheckAccess(textBoxLogin.Text) == CheckAccessResult.Success)
                 {
                     // Stores the parsed GUID's canonical form, lowercase with hyphens, rather than
                     // the raw text that was typed.

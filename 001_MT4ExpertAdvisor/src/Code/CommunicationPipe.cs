@@ -1,8 +1,11 @@
 using MT4ExpertAdvisor.Code;
 using MT4ExpertAdvisor.Code.Model;
+using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Pipes;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -23,6 +26,15 @@ namespace MT4ExpertAdvisor.Code
             {
                 WindowFactory.CloseResearchTerminal();
                 Process.GetCurrentProcess().Kill();
+                return;
+            }
+
+            // The terminal's symbols, the same message that the inline browser is sent.
+            if (message.StartsWith("ALLSYMBOLS:"))
+            {
+                App.Symbols = JsonConvert.DeserializeObject<List<SymbolInfo>>(message.Substring("ALLSYMBOLS:".Length));
+                App.SymbolTradeMode = App.Symbols.ToDictionary(s => s.Symbol, s => s.TradeMode);
+                App.SymbolsLoaded = true;
                 return;
             }
 

@@ -45,11 +45,12 @@ namespace MT4ExpertAdvisor.Code
         public delegate bool WindowEnumProc(IntPtr hwnd, IntPtr lparam);
 
         /// <summary>
-        /// Runs IEVersion.Get, then opens the widget chosen by App.ParamWidget.
+        /// Runs IEVersion.Get and IEVersion.Check, then opens the widget chosen by App.ParamWidget.
         /// </summary>
         public static void Show()
         {
             IEVersion.Get();
+            IEVersion.Check();
 
             CreateWidget(App.ParamWidget);
         }
@@ -177,12 +178,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        // An unmapped symbol leaves assetId null, which the interpolated URL
-                        // renders as an empty assetId parameter.
-                        Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
-                        // Balance and equity use the invariant culture, so the decimal separator
-                        // is always a period whatever the user's locale.
-                        ShowInlineBrowser($"{Config.Domain}/widget/linearsecond?apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&assetId={assetId}&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Linear Gauge"].Replace(" ", "_"));
+                        ShowInlineBrowser(WidgetUrl(widget), Config.NameMap["Jalrotra Linear Gauge"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.MarketAlerts:
@@ -192,7 +188,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        ShowInlineBrowser($"{Config.Domain}/widget/marketalerts?apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Market Alerts"].Replace(" ", "_"));
+                        ShowInlineBrowser(WidgetUrl(widget), Config.NameMap["Jalrotra Market Alerts"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.ResearchTerminal:
@@ -202,7 +198,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        ShowInlineBrowser($"{Config.Domain}/widget/researchterminal?apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Research Terminal"].Replace(" ", "_"));
+                        ShowInlineBrowser(WidgetUrl(widget), Config.NameMap["Jalrotra Research Terminal"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.DowJonesNews:
@@ -212,8 +208,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=dowjonesnews&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&symbol={App.ParamSymbol}&assetId={assetId}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Dow Jones News"].Replace(" ", "_"));
+                        ShowInlineBrowser(WidgetUrl(widget), Config.NameMap["Jalrotra Dow Jones News"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.CalendarPage:
@@ -223,7 +218,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=CalendarPage&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Calendar"].Replace(" ", "_"));
+                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=CalendarPage&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra Calendar"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.EventsPage:
@@ -233,7 +228,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=AcuityCalendar&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Events"].Replace(" ", "_"));
+                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=AcuityCalendar&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra Events"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.SignalCenter:
@@ -243,10 +238,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        // Keeps the first three characters and upper-cases the rest, e.g. "en-gb"
-                        // becomes "en-GB". The language code must be at least three characters
-                        // long.
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=SignalCentre&apikey={Broker.ApiKey}&lang={Lang.ForWidget.Substring(0, 3)}{Lang.ForWidget.Substring(3).ToUpperInvariant()}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Signal Centre Trade Ideas"].Replace(" ", "_"));
+                        ShowInlineBrowser(WidgetUrl(widget), Config.NameMap["Signal Centre Trade Ideas"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.AnalysisIQ:
@@ -256,7 +248,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityanalysisiq&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity AnalysisIQ"].Replace(" ", "_"));
+                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityanalysisiq&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra AnalysisIQ"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.AssetIQ:
@@ -281,10 +273,10 @@ namespace MT4ExpertAdvisor.Code
                     else
                     {
                         Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityassetiq&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&assetId={assetId}&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity AssetIQ"].Replace(" ", "_"));
+                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityassetiq&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&assetId={assetId}&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra AssetIQ"].Replace(" ", "_"));
                     }
                     break;
-                case Widget.AcuityResearchTerminal:
+                case Widget.JalrotraResearchTerminal:
                     if (SettingsManager.GetSettings().IsSeparateWindow)
                     {
                         new ResearchPortalWindow().Show();
@@ -292,7 +284,7 @@ namespace MT4ExpertAdvisor.Code
                     else
                     {
                         // The key ends with a space and must match the NameMap entry exactly.
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityresearchterminal&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Research Terminal "].Replace(" ", "_"));
+                        ShowInlineBrowser(WidgetUrl(widget), Config.NameMap["Jalrotra Research Terminal "].Replace(" ", "_"));
                     }
                     break;
                 case Widget.AssetsOverview:
@@ -302,9 +294,46 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityassetsoverview&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Acuity Assets Overview"].Replace(" ", "_"));
+                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityassetsoverview&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra Assets Overview"].Replace(" ", "_"));
                     }
                     break;
+            }
+        }
+
+        /// <summary>
+        /// The page of a widget whose window loads the same URL as its inline branch.
+        /// </summary>
+        public static string WidgetUrl(Widget widget)
+        {
+            switch (widget)
+            {
+                case Widget.LinearGauge:
+                {
+                    // An unmapped symbol leaves assetId null, which the interpolated URL
+                    // renders as an empty assetId parameter.
+                    Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
+                    // Balance and equity use the invariant culture, so the decimal separator
+                    // is always a period whatever the user's locale.
+                    return $"{Config.Domain}/widget/linearsecond?apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&assetId={assetId}&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                }
+                case Widget.MarketAlerts:
+                    return $"{Config.Domain}/widget/marketalerts?apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                case Widget.ResearchTerminal:
+                    return $"{Config.Domain}/widget/researchterminal?apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                case Widget.DowJonesNews:
+                {
+                    Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
+                    return $"{Config.Domain}/Widgets/Widget?widgetname=dowjonesnews&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&symbol={App.ParamSymbol}&assetId={assetId}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                }
+                case Widget.SignalCenter:
+                    // Keeps the first three characters and upper-cases the rest, e.g. "en-gb"
+                    // becomes "en-GB". The language code must be at least three characters
+                    // long.
+                    return $"{Config.Domain}/Widgets/Widget?widgetname=SignalCentre&apikey={Broker.ApiKey}&lang={Lang.ForWidget.Substring(0, 3)}{Lang.ForWidget.Substring(3).ToUpperInvariant()}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                case Widget.JalrotraResearchTerminal:
+                    return $"{Config.Domain}/Widgets/Widget?widgetname=acuityresearchterminal&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                default:
+                    return null;
             }
         }
 

@@ -12,10 +12,10 @@ namespace MT4ExpertAdvisor.Code.Model
         CanViewMeldadexCalendarPage = 104,
         CanViewMeldadexDowJonesNewsWidget = 106,
         CanViewSignalCentreWidget = 121,
-        CanViewAcuityCalendar = 136,
+        CanViewJalrotraCalendar = 136,
         CanViewAssetIQ = 137,
         CanViewAnalysisIQ = 139,
-        CanViewAcuityResearchTerminal = 142,
+        CanViewJalrotraResearchTerminal = 142,
         CanViewAssetsOverview = 141
     }
 }

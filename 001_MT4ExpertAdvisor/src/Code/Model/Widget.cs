@@ -17,7 +17,7 @@ namespace MT4ExpertAdvisor.Code.Model
         None,
         AnalysisIQ,
         AssetIQ,
-        AcuityResearchTerminal,
+        JalrotraResearchTerminal,
         AssetsOverview
     }
 }
