@@ -130,8 +130,9 @@ namespace MT4WixBootstrapper.UI
 		private void Complete(int status)
 		{
 			Status = status;
-			if (status == 0 && LaunchAction == LaunchAction.Install && !string.IsNullOrEmpty(TargetPath))
-				Registry.SetValue(RegistryKey, "InstallDir", TargetPath);
+			var targetPath = TargetPath;
+			if (status == 0 && LaunchAction == LaunchAction.Install && !string.IsNullOrEmpty(targetPath))
+				Registry.SetValue(RegistryKey, "InstallDir", targetPath);
 
 			// Queued at the same priority as, and so after, the options that the progress page
 			// applies when the package completes.
