@@ -27,14 +27,14 @@ namespace MT4ExpertAdvisor.Code
         }
 
         /// <summary>
-        /// Gives up, and logs it, when nobody listens within a second.
+        /// Gives up, and logs it, when nobody listens within 10 s, as long as SymbolsManager.SaveSymbols waits for the terminal's symbols.
         /// </summary>
         public async Task Send(string message, string pipeName)
         {
             try
             {
                 using var pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.Out, PipeOptions.Asynchronous);
-                await pipe.ConnectAsync(1000);
+                await pipe.ConnectAsync(10000);
                 using var writer = new StreamWriter(pipe);
                 await writer.WriteLineAsync(message);
             }
