@@ -1,61 +1,13 @@
-using MT4ExpertAdvisor.Code;
 using MT4ExpertAdvisor.Code.Model;
-using Microsoft.Web.WebView2.Core;
-using System;
-using System.ComponentModel;
-using System.IO;
-using System.Windows;
 
 namespace MT4ExpertAdvisor
 {
-    public partial class MarketAlertsWindow : Window
+    public partial class MarketAlertsWindow : WidgetWindow
     {
-        /// <summary>
-        /// Falls back to the localized resource title when the registry name map has no entry for
-        /// this key.
-        /// </summary>
-        public string WindowTitle => Config.NameMap.ContainsKey("Jalrotra Market Alerts") ? Config.NameMap["Jalrotra Market Alerts"] : MT4ExpertAdvisor.Resources._Resource.MarketAlerts;
-        public MarketAlertsWindow() : base()
+        public MarketAlertsWindow() : base(Widget.MarketAlerts, "Jalrotra Market Alerts", MT4ExpertAdvisor.Resources._Resource.MarketAlerts)
         {
             InitializeComponent();
-            DynamicLogoWindow.SetIcon(this);
-            browser.WebMessageReceived += Browser_WebMessageReceived;
-            browser.NavigationCompleted += Browser_NavigationCompleted;
-        }
-
-        private void Browser_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
-        {
-            WebViewHandler.Init(browser);
-        }
-
-        private void Browser_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
-        {
-            WebViewHandler.HandleMessage(e.WebMessageAsJson);
-        }
-
-        /// <summary>
-        /// The user data folder must be set before EnsureCoreWebView2Async, because creation
-        /// properties are read only when the core is created. The page is the one that the inline
-        /// browser shows for this widget.
-        /// </summary>
-        protected override async void OnContentRendered(EventArgs e)
-        {
-            var tempPath = Path.Combine(Path.GetTempPath(), "MTBrowserCache");
-            browser.CreationProperties = new Microsoft.Web.WebView2.Wpf.CoreWebView2CreationProperties() { UserDataFolder = tempPath };
-            await browser.EnsureCoreWebView2Async();
-            browser.Source = new Uri(WindowFactory.WidgetUrl(Widget.MarketAlerts));
-        }
-
-        /// <summary>
-        /// Closing this window shuts down the whole application.
-        /// </summary>
-        private void Window_Closing(object sender, CancelEventArgs e)
-        {
-            // Clears the shared handler's view before disposing so later calls do not reach a
-            // disposed control.
-            WebViewHandler._webView = null;
-            browser.Dispose();
-            Application.Current.Shutdown();
+            Attach(browser);
         }
     }
 }
