@@ -27,7 +27,8 @@ namespace MT4ExpertAdvisor.Code
         }
 
         /// <summary>
-        /// Gives up, and logs it, when nobody listens within 10 s, as long as SymbolsManager.SaveSymbols waits for the terminal's symbols.
+        /// Gives up, and logs it, when nobody listens within 10 s, as long as
+        /// SymbolsManager.SaveSymbols waits for the terminal's symbols.
         /// </summary>
         public async Task Send(string message, string pipeName)
         {
