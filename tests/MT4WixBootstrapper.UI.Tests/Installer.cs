@@ -51,7 +51,7 @@ namespace MT4WixBootstrapper.UI.Tests
 		public int Quiet(LaunchAction action)
 		{
 			Create(action, Display.None);
-			return _engine.Run(_bootstrapper);
+			return Ended(_engine.Run(_bootstrapper));
 		}
 
 		/// <summary>
@@ -73,7 +73,17 @@ namespace MT4WixBootstrapper.UI.Tests
 			return wizardViewModel;
 		}
 
-		public Task<int> Serve() => Task.Run(() => _engine.Serve(_bootstrapper));
+		public Task<int> Serve() => Task.Run(() => Ended(_engine.Serve(_bootstrapper)));
+
+		/// <summary>
+		/// Waits for the BA's dispatcher thread to end before a next BA starts its own: Mono's
+		/// Dispatcher.Run pushes one frame shared by all threads, and throws while another runs it.
+		/// </summary>
+		private static int Ended(int exitCode)
+		{
+			Assert.True(WixBootstrapper.BootstrapperDispatcher.Thread.Join(TimeSpan.FromSeconds(20)), "the dispatcher did not end");
+			return exitCode;
+		}
 
 		public static void Press(ICommand command)
 		{
