@@ -19,7 +19,6 @@ namespace Dashboard
 	{
 		private static Data _data;
 		private static readonly List<string> SavedSymbols = new List<string>();
-		private static readonly List<string> AssetIqFailures = new List<string>();
 
 		public static void Main(string[] args)
 		{
@@ -66,7 +65,6 @@ namespace Dashboard
 					Write(response, "text/plain", _data.AppVersion);
 					break;
 				case "/assetiqfailure":
-					AssetIqFailures.Add($"{apiKey} {request.QueryString["assetName"]}");
 					Write(response, "text/plain", "");
 					break;
 				case "/widgets/widget":
