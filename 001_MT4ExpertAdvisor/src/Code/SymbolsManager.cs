@@ -29,9 +29,9 @@ namespace MT4ExpertAdvisor.Code
                     Thread.Sleep(100);
                 }
 
-                // Filtering runs once per process; later calls upload the strings already
-                // filtered.
-                if (!SymbolsHandled)
+                // Filtering runs once per process, once the terminal's symbols have arrived; later
+                // calls upload the strings already filtered.
+                if (!SymbolsHandled && App.SymbolsLoaded)
                 {
                     SymbolsHandled = true;
                     App.ParamAllSymbols = string.Join("|||", App.SymbolTradeMode.Where(s => s.Value != Model.SymbolTradeMode.Disabled).Select(s => s.Key).ToArray());
