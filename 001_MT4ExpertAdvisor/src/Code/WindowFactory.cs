@@ -90,8 +90,9 @@ namespace MT4ExpertAdvisor.Code
             catch
             {
                 // If the executable cannot be started, the research terminal widget is opened
-                // instead.
-                CreateWidget(Widget.ResearchTerminal);
+                // instead, in its own window, and no inline browser pipes are set up.
+                new ResearchTerminalWindow().Show();
+                return;
             }
 
             // The pipe name includes HandleId so that separate terminal instances use separate
@@ -260,7 +261,7 @@ namespace MT4ExpertAdvisor.Code
                         using (var wc = new WebClient())
                         {
                             wc.Encoding = Encoding.UTF8;
-                            wc.DownloadDataAsync(new Uri($"{Config.FailedSymbolUrl}?apiKey={Broker.ApiKey}&assetName={App.ParamSymbol}"));
+                            wc.DownloadDataAsync(new Uri($"{Config.FailedSymbolUrl}?apiKey={Broker.ApiKey}&assetName={Uri.EscapeDataString(App.ParamSymbol)}"));
                         }
                         MessageBox.Show(_Resource.InstrumentNotAvailableAssetIQ);
                         return;
@@ -323,7 +324,7 @@ namespace MT4ExpertAdvisor.Code
                 case Widget.DowJonesNews:
                 {
                     Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
-                    return $"{Config.Domain}/Widgets/Widget?widgetname=dowjonesnews&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&symbol={App.ParamSymbol}&assetId={assetId}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
+                    return $"{Config.Domain}/Widgets/Widget?widgetname=dowjonesnews&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&chart={App.ParamChart}&symbolsId={SymbolsManager.SaveSymbols()}&symbol={Uri.EscapeDataString(App.ParamSymbol)}&assetId={assetId}&timezoneOffset={App.TimezoneOffset}&metatraderUserId={App.MetatraderUserId}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}";
                 }
                 case Widget.SignalCenter:
                     // Keeps the first three characters and upper-cases the rest, e.g. "en-gb"
