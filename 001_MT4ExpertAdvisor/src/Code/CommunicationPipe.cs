@@ -42,7 +42,7 @@ namespace MT4ExpertAdvisor.Code
             {
                 var orderError = message.Substring("ORDERRESULT:".Length);
                 await Application.Current.Dispatcher.Invoke(async () =>
-                    await WebViewHandler._webView?.ExecuteScriptAsync($"window.orderResult = {orderError};"));
+                    await (WebViewHandler._webView?.ExecuteScriptAsync($"window.orderResult = {orderError};") ?? Task.CompletedTask));
                 Logger.Log(message);
                 return;
             }
@@ -64,7 +64,7 @@ namespace MT4ExpertAdvisor.Code
                 var symbol = message.Substring("CANDLEDATA:".Length);
                 symbol = symbol.Substring(0, symbol.IndexOf(":"));
                 App.mtCandles[symbol] = message.Substring("CANDLEDATA:".Length + (symbol.Length + 1));
-                await Application.Current.Dispatcher.Invoke(async () => await WebViewHandler._webView?.ExecuteScriptAsync($"window.candlesData['{symbol}'] = {App.mtCandles[symbol]};"));
+                await Application.Current.Dispatcher.Invoke(async () => await (WebViewHandler._webView?.ExecuteScriptAsync($"window.candlesData['{symbol}'] = {App.mtCandles[symbol]};") ?? Task.CompletedTask));
                 return;
             }
 

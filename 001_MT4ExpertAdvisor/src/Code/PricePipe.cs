@@ -24,7 +24,7 @@ namespace MT4ExpertAdvisor.Code
                     var script = $"window.trackedSymbols = {{...window.trackedSymbols || {{}}, ...{trackedSymbolsMessage}}};" +
                                           $"window.userData.Balance = window.trackedSymbols.USER_BALANCE || window.userData.Balance;" +
                                           $"console.log('tick');";
-                    await System.Windows.Application.Current.Dispatcher.Invoke(async () => await WebViewHandler._webView?.ExecuteScriptAsync(script));
+                    await System.Windows.Application.Current.Dispatcher.Invoke(async () => await (WebViewHandler._webView?.ExecuteScriptAsync(script) ?? Task.CompletedTask));
                 }
             }
         }
