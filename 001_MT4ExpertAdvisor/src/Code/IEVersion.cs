@@ -15,7 +15,7 @@ namespace MT4ExpertAdvisor.Code
         {
             try
             {
-                var ieKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Internet Explorer");
+                using var ieKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Internet Explorer");
                 if (ieKey != null)
                     _ieVersion = ieKey.GetValue("Version").ToString();
             }

@@ -69,7 +69,7 @@ namespace MT4ExpertAdvisor.Code
                 case "romanian":
                     return "ro-ro";
                 case "slovenian":
-                    return "sl-sl";
+                    return "sl-si";
                 case "latvian":
                     return "lv-lv";
                 case "lithuanian":
@@ -110,7 +110,7 @@ namespace MT4ExpertAdvisor.Code
                 case "arabic":
                     return "ar-ae";
                 case "japanese":
-                    return "ja-ja";
+                    return "ja-jp";
                 case "vietnamese":
                     return "vi-vn";
                 case "thai":
