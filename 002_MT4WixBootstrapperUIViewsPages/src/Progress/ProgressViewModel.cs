@@ -179,11 +179,11 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 						var currentUser = Registry.CurrentUser;
 						// Parent domain keys are only ensured to exist (read-only open). The
 						// subdomain key is opened writable because its value is set.
-						GetOrCreateSubKey(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "azureedge.net", false);
+						GetOrCreateSubKey(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "azureedge.net", false)?.Dispose();
 						CreateSubdomainKeyAndValue(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "azureedge.net", @"prodstorage", 2);
-						GetOrCreateSubKey(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "acuitytrading.com", false);
+						GetOrCreateSubKey(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "acuitytrading.com", false)?.Dispose();
 						CreateSubdomainKeyAndValue(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "acuitytrading.com", @"dashboard", 2);
-						GetOrCreateSubKey(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "blob.core.windows.net", false);
+						GetOrCreateSubKey(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "blob.core.windows.net", false)?.Dispose();
 						CreateSubdomainKeyAndValue(currentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains", "blob.core.windows.net", @"acuitytrading", 2);
 					}
 				}
@@ -197,7 +197,7 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 		/// </summary>
 		void CreateSubdomainKeyAndValue(RegistryKey currentUserKey, string domainsKeyLocation, string domain, string subdomain, int zone)
 		{
-			var httpsKey = GetOrCreateSubKey(currentUserKey, $@"{domainsKeyLocation}\{domain}", subdomain, true);
+			using var httpsKey = GetOrCreateSubKey(currentUserKey, $@"{domainsKeyLocation}\{domain}", subdomain, true);
 			var httpsValue = httpsKey.GetValue("https");
 			if (httpsValue == null || Convert.ToInt32(httpsValue) != zone)
 			{
@@ -215,7 +215,7 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 
 		public RegistryKey CreateSubKey(RegistryKey registryKey, string parentKeyLocation, string key)
 		{
-			var jalrotraKey = registryKey.OpenSubKey(parentKeyLocation, true);
+			using var jalrotraKey = registryKey.OpenSubKey(parentKeyLocation, true);
 			if (jalrotraKey == null)
 				WixBootstrapper.ShowMessage("Failed to add sites to trusted");
 			var subKey = jalrotraKey.CreateSubKey(key);
