@@ -47,7 +47,7 @@ namespace MT4ExpertAdvisor.InlineBrowser
         }
 
         /// <summary>
-        /// Embeds the window in the chart. WindowFactory.CloseResearchTerminal sends WM_CLOSE to
+        /// Embeds the window in the chart. WindowFactory.CloseInlineBrowser sends WM_CLOSE to
         /// this process's top-level windows, which a child window is not, so a hidden top-level
         /// window takes it and closes this one.
         /// </summary>

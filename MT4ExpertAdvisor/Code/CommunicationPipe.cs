@@ -24,7 +24,7 @@ namespace MT4ExpertAdvisor.Code
         {
             if (message == EXIT_MESSAGE)
             {
-                WindowFactory.CloseResearchTerminal();
+                WindowFactory.CloseInlineBrowser();
                 Process.GetCurrentProcess().Kill();
                 return;
             }

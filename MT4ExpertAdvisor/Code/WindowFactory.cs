@@ -119,7 +119,7 @@ namespace MT4ExpertAdvisor.Code
         /// Sends message 0x10 to every window owned by the inline browser's threads. Does nothing
         /// if no browser process was created.
         /// </summary>
-        public static void CloseResearchTerminal()
+        public static void CloseInlineBrowser()
         {
             if (InlineBrowserProcess != null)
             {
@@ -344,15 +344,15 @@ namespace MT4ExpertAdvisor.Code
         private static List<IntPtr> GetRootWindowsOfProcess(int pid)
         {
             var rootWindows = GetChildWindows(IntPtr.Zero);
-            var dsProcRootWindows = new List<IntPtr>();
+            var processRootWindows = new List<IntPtr>();
             foreach (var hWnd in rootWindows)
             {
                 uint lpdwProcessId;
                 GetWindowThreadProcessId(hWnd, out lpdwProcessId);
                 if (lpdwProcessId == pid)
-                    dsProcRootWindows.Add(hWnd);
+                    processRootWindows.Add(hWnd);
             }
-            return dsProcRootWindows;
+            return processRootWindows;
         }
 
         public static List<IntPtr> GetChildWindows(IntPtr parent)

@@ -5,7 +5,7 @@ namespace MT4ExpertAdvisor.Code.Model
     /// </summary>
     public enum BuildParam
     {
-        ReseachTerminal = 1,
+        ResearchTerminal = 1,
         Full = 2
     }
 }

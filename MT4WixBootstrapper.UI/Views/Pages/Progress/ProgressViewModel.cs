@@ -215,10 +215,10 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 
 		public RegistryKey CreateSubKey(RegistryKey registryKey, string parentKeyLocation, string key)
 		{
-			using var jalrotraKey = registryKey.OpenSubKey(parentKeyLocation, true);
-			if (jalrotraKey == null)
+			using var parentKey = registryKey.OpenSubKey(parentKeyLocation, true);
+			if (parentKey == null)
 				WixBootstrapper.ShowMessage("Failed to add sites to trusted");
-			var subKey = jalrotraKey.CreateSubKey(key);
+			var subKey = parentKey.CreateSubKey(key);
 			if (subKey == null)
 				WixBootstrapper.ShowMessage("Failed to add sites to trusted");
 			return subKey;
@@ -261,12 +261,12 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 			if (!String.IsNullOrEmpty(targetPath))
 			{
 				var map = WixBootstrapper.NameMap;
-				var nameMapObj = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\JalrotraExpertAdvisor\MT4", "NameMap", "").ToString();
-				if (!String.IsNullOrEmpty(nameMapObj))
+				var nameMapStr = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\JalrotraExpertAdvisor\MT4", "NameMap", "").ToString();
+				if (!String.IsNullOrEmpty(nameMapStr))
 				{
 					// A stored map replaces the in-memory one. One entry is dropped from it before
 					// the reverse renames.
-					map = JsonConvert.DeserializeObject<Dictionary<string,string>>(nameMapObj);
+					map = JsonConvert.DeserializeObject<Dictionary<string,string>>(nameMapStr);
 					if (map.ContainsKey("Jalrotra Technical Analysis")) {
 						map.Remove("Jalrotra Technical Analysis");
 					}
