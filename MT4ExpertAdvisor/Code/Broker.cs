@@ -94,38 +94,17 @@ namespace MT4ExpertAdvisor.Code
                                 var updateNameMap = false;
                                 var allowedWidgetCount = 0;
 
-                                var current = UpdatePermission(Widget.CalendarPage, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.DowJonesNews, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.LinearGauge, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.MarketAlerts, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.ResearchTerminal, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.SignalCenter, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.EventsPage, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.AnalysisIQ, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.AssetIQ, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.JalrotraResearchTerminal, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
-
-                                current = UpdatePermission(Widget.AssetsOverview, ref allowedWidgetCount);
-                                updateNameMap = updateNameMap || current;
+                                updateNameMap |= UpdatePermission(Widget.CalendarPage, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.DowJonesNews, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.LinearGauge, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.MarketAlerts, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.ResearchTerminal, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.SignalCenter, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.EventsPage, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.AnalysisIQ, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.AssetIQ, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.JalrotraResearchTerminal, ref allowedWidgetCount);
+                                updateNameMap |= UpdatePermission(Widget.AssetsOverview, ref allowedWidgetCount);
 
                                 if (serverResult.NameMap != null && Config.NameMap.Any(n => !serverResult.NameMap.ContainsKey(n.Key) || serverResult.NameMap[n.Key] != n.Value))
                                 {
@@ -242,12 +221,11 @@ namespace MT4ExpertAdvisor.Code
                 }
                 else
                 {
-                    var old = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "JalrotraEA\\" + Config.GetExpertAdvisorName(widget) + ".ex4");
                     if (!File.Exists(@new))
                     {
-                        if (File.Exists(old) && allowed)
+                        if (File.Exists(oldPath) && allowed)
                         {
-                            File.Copy(old, @new);
+                            File.Copy(oldPath, @new);
                             finalCount++;
                             return true;
                         }

@@ -29,7 +29,7 @@ namespace MT4ExpertAdvisor.Code
 
         public static void Check()
         {
-            if (_ieVersion == null || (_ieVersion != null && !_ieVersion.StartsWith("9.11") && !_ieVersion.StartsWith("10.")))
+            if (_ieVersion == null || (!_ieVersion.StartsWith("9.11") && !_ieVersion.StartsWith("10.")))
                 MessageBox.Show(string.Format(_Resource.IE11Required, Config.BrandName));
         }
     }

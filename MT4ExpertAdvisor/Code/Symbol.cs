@@ -42,7 +42,7 @@ namespace MT4ExpertAdvisor.Code
                     App.CommunicationPipe.Send($"INITCANDLES:{string.Join("|", signalCentreSymbols)}");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }

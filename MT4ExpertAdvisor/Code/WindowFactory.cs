@@ -71,7 +71,7 @@ namespace MT4ExpertAdvisor.Code
             // Arguments are split on spaces, so the URL's spaces become %20 and callers turn
             // spaces in the title into underscores. Any other space would shift every later
             // argument.
-            var p = new System.Diagnostics.Process
+            InlineBrowserProcess = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -81,7 +81,6 @@ namespace MT4ExpertAdvisor.Code
                     UseShellExecute = false
                 }
             };
-            InlineBrowserProcess = p;
             InlineBrowserProcess.Exited += Process_Exited;
             try
             {
@@ -126,7 +125,7 @@ namespace MT4ExpertAdvisor.Code
                 var handles = WindowHandles(InlineBrowserProcess);
                 for (int j = 0; j < handles.Count; j++)
                 {
-                    SendMessage(handles[j], 0x10, IntPtr.Zero, (IntPtr)IntPtr.Zero);
+                    SendMessage(handles[j], 0x10, IntPtr.Zero, IntPtr.Zero);
                 }
             }
         }

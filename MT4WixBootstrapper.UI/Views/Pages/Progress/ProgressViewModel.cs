@@ -308,28 +308,26 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 
 		private void AddProgressEntry(string packageId, ActionType actionType)
 		{
-			string packageName = packageId.ToString();
-
 			switch (actionType)
 			{
 				case ActionType.Execute:
-					Description = String.Format(Resources._Resource.Installing, packageName);
+					Description = String.Format(Resources._Resource.Installing, packageId);
 					break;
 
 				case ActionType.Copy:
-					Description = String.Format(Resources._Resource.Copying, packageName);
+					Description = String.Format(Resources._Resource.Copying, packageId);
 					break;
 
 				case ActionType.Download:
-					Description = String.Format(Resources._Resource.Downloading, packageName);
+					Description = String.Format(Resources._Resource.Downloading, packageId);
 					break;
 
 				case ActionType.Extract:
-					Description = String.Format(Resources._Resource.Extracting, packageName);
+					Description = String.Format(Resources._Resource.Extracting, packageId);
 					break;
 
 				case ActionType.Caching:
-					Description = String.Format(Resources._Resource.Caching, packageName);
+					Description = String.Format(Resources._Resource.Caching, packageId);
 					break;
 
 				// Any action type not listed throws. It runs inside a dispatcher callback, so the
