@@ -19,7 +19,7 @@ namespace MT4ExpertAdvisor
         {
             InitializeComponent();
 			DynamicLogoWindow.SetIcon(this);
-            browser.WebMessageReceived += Browser_WebMessageReceived; ;
+            browser.WebMessageReceived += Browser_WebMessageReceived;
             browser.NavigationCompleted += Browser_NavigationCompleted;
         }
         private void Browser_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)

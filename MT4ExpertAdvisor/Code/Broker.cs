@@ -125,7 +125,7 @@ namespace MT4ExpertAdvisor.Code
                                                       File.Delete(@new);
                                                   File.Move(old, @new);
                                               }
-                                          };
+                                          }
 
                                           var eaDir = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "JalrotraEA");
                                           old = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "JalrotraEA\\" + c.Value + ".ex4");
@@ -139,7 +139,7 @@ namespace MT4ExpertAdvisor.Code
                                                       File.Delete(@new);
                                                   File.Move(old, @new);
                                               }
-                                          };
+                                          }
                                       }
                                       catch (Exception e)
                                       {
