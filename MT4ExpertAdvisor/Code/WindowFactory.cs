@@ -272,8 +272,7 @@ namespace MT4ExpertAdvisor.Code
                     }
                     else
                     {
-                        Symbol.TryGetAssetId(App.ParamSymbol, out var assetId);
-                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityassetiq&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&assetId={assetId}&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra AssetIQ"].Replace(" ", "_"));
+                        ShowInlineBrowser($"{Config.Domain}/Widgets/Widget?widgetname=acuityassetiq&apikey={Broker.ApiKey}&lang={Lang.ForWidget}&ismt5=true&assetId={assetIdString}&chart={App.ParamChart}&metatraderUserId={App.MetatraderUserId}&symbolsId={SymbolsManager.SaveSymbols()}&timezoneOffset={App.TimezoneOffset}&metatraderServer={App.ParamServer}&balance={App.Balance.ToString(CultureInfo.InvariantCulture)}&equity={App.Equity.ToString(CultureInfo.InvariantCulture)}", Config.NameMap["Jalrotra AssetIQ"].Replace(" ", "_"));
                     }
                     break;
                 case Widget.JalrotraResearchTerminal:
