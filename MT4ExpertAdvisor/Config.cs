@@ -57,15 +57,15 @@ namespace MT4ExpertAdvisor
         {
             get
             {
-                if (_defaultBrand == null)
+                if (_brandName == null)
                 {
                     // A missing value falls back to the localized default brand.
-                    _defaultBrand = ((string)Registry.GetValue(@"HKEY_CURRENT_USER\Software\JalrotraExpertAdvisor\MT4", "BrandName", null)) ?.TrimEnd('/') ?? Resources._Resource.DefaultBrand;
+                    _brandName = ((string)Registry.GetValue(@"HKEY_CURRENT_USER\Software\JalrotraExpertAdvisor\MT4", "BrandName", null)) ?.TrimEnd('/') ?? Resources._Resource.DefaultBrand;
                 }
-                return _defaultBrand;
+                return _brandName;
             }
         }
-        private static string _defaultBrand;
+        private static string _brandName;
         private static bool?  _loggingEnabled;
         public static Dictionary<string, string> _nameMap;
         public static Dictionary<string, string> NameMap

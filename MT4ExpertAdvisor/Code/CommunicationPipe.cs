@@ -40,9 +40,9 @@ namespace MT4ExpertAdvisor.Code
 
             if (message.StartsWith("ORDERRESULT:"))
             {
-                var orderError = message.Substring("ORDERRESULT:".Length);
+                var orderResult = message.Substring("ORDERRESULT:".Length);
                 await Application.Current.Dispatcher.Invoke(async () =>
-                    await (WebViewHandler._webView?.ExecuteScriptAsync($"window.orderResult = {orderError};") ?? Task.CompletedTask));
+                    await (WebViewHandler._webView?.ExecuteScriptAsync($"window.orderResult = {orderResult};") ?? Task.CompletedTask));
                 Logger.Log(message);
                 return;
             }

@@ -64,14 +64,14 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 			Bootstrapper.CacheAcquireProgress += Bootstrapper_CacheAcquireProgress;
 			Bootstrapper.CacheAcquireBegin += Bootstrapper_CacheAcquireBegin;
 			Bootstrapper.CacheAcquireComplete += Bootstrapper_CacheAcquireComplete;
-			Bootstrapper.ExecutePackageBegin += Bootstrapper_ExecuteBegin;
-			Bootstrapper.ExecutePackageComplete += Bootstrapper_ExecuteComplete;
+			Bootstrapper.ExecutePackageBegin += Bootstrapper_ExecutePackageBegin;
+			Bootstrapper.ExecutePackageComplete += Bootstrapper_ExecutePackageComplete;
 			Bootstrapper.ExecuteMsiMessage += Bootstrapper_ExecuteMsiMessage;
 			Bootstrapper.ExecuteProgress += Bootstrapper_ExecuteProgress;
 			Bootstrapper.Progress += Bootstrapper_Progress;
 		}
 
-		private void Bootstrapper_ExecuteComplete(object sender, ExecutePackageCompleteEventArgs e)
+		private void Bootstrapper_ExecutePackageComplete(object sender, ExecutePackageCompleteEventArgs e)
 		{
 			//If we have a target path, then we need to rename the files back to their original names
 			if(!String.IsNullOrEmpty(WizardViewModel.TargetPath))
@@ -89,7 +89,7 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 						File.Move(eaPath, Path.Combine(WizardViewModel.TargetPath, @"Files\MT4EA\JalrotraEA", $"{c.Value}.ex4"));
 				});
 
-				// Skipped on uninstall. The icons folder is deleted in ExecuteBegin for that case.
+				// Skipped on uninstall. The icons folder is deleted in ExecutePackageBegin for that case.
 				if (WizardViewModel.LaunchAction != LaunchAction.Uninstall)
 				{
 				    if (WizardViewModel.IsVisible)
@@ -251,9 +251,9 @@ namespace MT4WixBootstrapper.UI.Views.Pages.Progress
 			HandleCancellation(e);
 		}
 
-		private void Bootstrapper_ExecuteBegin(object sender, ExecutePackageBeginEventArgs e)
+		private void Bootstrapper_ExecutePackageBegin(object sender, ExecutePackageBeginEventArgs e)
 		{
-			Bootstrapper.Engine.Log(LogLevel.Standard, "Entering Bootstrapper_ExecuteBegin");
+			Bootstrapper.Engine.Log(LogLevel.Standard, "Entering Bootstrapper_ExecutePackageBegin");
 			// Reads the install folder from the previous run. It is empty on a first install, and
 			// then no renaming happens.
 			var targetPath = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\JalrotraExpertAdvisor\MT4", "InstallDir", string.Empty)?.ToString();
